@@ -29,9 +29,9 @@ namespace QueuesHelloWorld
             MessagingFactory mf = MessagingFactory.Create(sbUri, tp);
             _qc = mf.CreateQueueClient(QueueName);
 
-            // Each line read sends and receives one message; only the exact text "quit" stops the
-            // loop.
-            while (Console.ReadLine() != "quit")
+            // Each line read sends and receives one message; only the exact text "quit" or the end of
+            // input stops the loop.
+            while ((Console.ReadLine() ?? "quit") != "quit")
             {
                 Send();
             }

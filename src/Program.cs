@@ -39,11 +39,9 @@ namespace QueuesHelloWorld
 
         static void Send()
         {
-            QueueClient qc = _qc;
-
             BrokeredMessage message = new BrokeredMessage();
             message.Properties.Add("Greeting", "Hej Example " + Guid.NewGuid().ToString());
-            qc.Send(message);
+            _qc.Send(message);
 
             // Receive returns whichever message is next on the queue, not necessarily the one just
             // sent.
